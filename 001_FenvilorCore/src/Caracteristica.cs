@@ -1,0 +1,7 @@
+namespace Fenvilor.Core
+{
+    public class Caracteristica
+    {
+        public Int32 nCodCaract {get;set;}
+    }
+}

@@ -1,0 +1,105 @@
+/*
+ * Maps payment terms from their transfer object, or from a list request, into one record with a
+ * code, a trimmed description, a simple flag and an instalment count. FromDTO prefers the internal
+ * code and the detailed description, and falls back only when those are null. FromRequest fills
+ * both code and description from the same field and leaves the other defaults. ToString formats
+ * the result for display.
+ */
+using System.Diagnostics.CodeAnalysis;
+using Fenvilor.CondPag;
+using FenvilorImportador.DTO;
+
+namespace FenvilorImportador.Models;
+
+/// <summary>
+///  https://app.fenvilor.com.br/api/v1/geral/condicaopagamento/#ConsultarCondPagCOD
+///  "cCodIntCondPag": "00011",
+///  "cCodParcelas": "000",
+///  "cDesCondPag": "Paga Na Venda",
+///  "cDescricao": " ",
+///  "cEspecial": "N",
+///  "cFaturaCartao": "N",
+///  "cInterrompeFatLoja": "N",
+///  "cInutilizada": "N",
+///  "cMensagem": "",
+///  "cOportunidade": "N",
+/// </summary>
+public record CondicaoPagamento
+{
+    public CondicaoPagamento() { }
+
+    /// <summary>
+    /// Copy constructor behind with-expressions; it copies all four properties, and
+    /// SetsRequiredMembers covers the required Codigo.
+    /// </summary>
+    [SetsRequiredMembers]
+    protected CondicaoPagamento(CondicaoPagamento original)
+    {
+        Codigo = original.Codigo;
+        Descricao = original.Descricao;
+        Simples = original.Simples;
+        Parcelas = original.Parcelas;
+    }
+
+    /// <summary>
+    /// Número de identificação da condição de pagamento.
+    /// </summary>
+    public required string Codigo { get; set; } = string.Empty;
+
+    /// <summary>
+    /// Descrição da condição de pagamento.
+    /// </summary>
+    public string Descricao { get; set; } = string.Empty;
+
+    /// <summary>
+    /// Condição de pagamento é simples (S) ou parcelado (N)
+    /// </summary>
+    public bool Simples { get; set; }
+
+    /// <summary>
+    /// Quantidade de Parcelas
+    /// </summary>
+    public int Parcelas { get; set; } = 1;
+
+    /// <summary>
+    /// Cria uma nova instância de <see cref="CondicaoPagamento" /> a partir de um <see cref="CondicaoPagamentoDTO" />.
+    /// </summary>
+    /// <param name="item">A instância de <see cref="CondicaoPagamentoDTO" />.</param>
+    public static CondicaoPagamento FromDTO(CondicaoPagamentoDTO item)
+    {
+        // The ?? fallbacks act only on null, so a blank cDescricao such as " " still wins over
+        // cDesCondPag and trims to an empty description. Simples is true only for an uppercase S.
+        // Parcelas takes the DTO count and replaces the default of 1.
+        var condPagamento = new CondicaoPagamento
+        {
+            Codigo = item.cCodIntCondPag?.Trim() ?? item.cCodigo.Trim(),
+            Descricao = (item.cDescricao ?? item.cDesCondPag ?? string.Empty).Trim(),
+            Simples = item.cSimples == "S",
+            Parcelas = item.nNrParcelas
+        };
+
+        return condPagamento;
+    }
+
+    /// <summary>
+    /// Converte um <see cref="ListarCondPagRequest" /> em um <see cref="CondicaoPagamento" />.
+    /// </summary>
+    /// <param name="request">A instância de ListarCondPagRequest.</param>
+    public static CondicaoPagamento FromRequest(ListarCondPagRequest request)
+    {
+        // Simples stays false and Parcelas keeps its default of 1.
+        var condPagamento = new CondicaoPagamento
+        {
+            Codigo = request.cDesCondPag.Trim(),
+            Descricao = request.cDesCondPag.Trim(),
+        };
+
+        return condPagamento;
+    }
+
+    public override string ToString()
+    {
+        // For example "00011 - Paga Na Venda - Simples"; a false flag prints Compostos.
+        return $"{Codigo} - {Descricao} - {(Simples ? "Simples" : "Compostos")}";
+    }
+}

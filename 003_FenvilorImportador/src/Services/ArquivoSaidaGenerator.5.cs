@@ -1,0 +1,9 @@
+using Fenvilor.Core;
+using FenvilorImportador.Models;
+using Serilog;
+
+namespace FenvilorImportador.Services;
+
+public partial class ArquivoSaidaGenerator
+{
+}
