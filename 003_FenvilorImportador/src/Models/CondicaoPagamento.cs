@@ -1,9 +1,9 @@
 /*
  * Maps payment terms from their transfer object, or from a list request, into one record with a
  * code, a trimmed description, a simple flag and an instalment count. FromDTO prefers the internal
- * code and the detailed description, and falls back only when those are null. FromRequest fills
- * both code and description from the same field and leaves the other defaults. ToString formats
- * the result for display.
+ * code and the detailed description, falling back when the code is null or the description blank.
+ * FromRequest fills both code and description from the same field and leaves the other defaults.
+ * ToString formats the result for display.
  */
 using System.Diagnostics.CodeAnalysis;
 using Fenvilor.CondPag;
@@ -67,13 +67,13 @@ public record CondicaoPagamento
     /// <param name="item">A instância de <see cref="CondicaoPagamentoDTO" />.</param>
     public static CondicaoPagamento FromDTO(CondicaoPagamentoDTO item)
     {
-        // The ?? fallbacks act only on null, so a blank cDescricao such as " " still wins over
-        // cDesCondPag and trims to an empty description. Simples is true only for an uppercase S.
+        // A blank cDescricao such as " " gives way to cDesCondPag. Simples is true only for an
+        // uppercase S.
         // Parcelas takes the DTO count and replaces the default of 1.
         var condPagamento = new CondicaoPagamento
         {
             Codigo = item.cCodIntCondPag?.Trim() ?? item.cCodigo.Trim(),
-            Descricao = (item.cDescricao ?? item.cDesCondPag ?? string.Empty).Trim(),
+            Descricao = (string.IsNullOrWhiteSpace(item.cDescricao) ? item.cDesCondPag ?? string.Empty : item.cDescricao).Trim(),
             Simples = item.cSimples == "S",
             Parcelas = item.nNrParcelas
         };

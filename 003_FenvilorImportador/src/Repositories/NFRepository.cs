@@ -5,6 +5,7 @@ using FenvilorImportador.Models;
 using FenvilorImportador.Services;
 using Fenvilor.Core;
 using Cyreren.Helpers;
+using Salescope.Helpers;
 using System.Linq;
 using System.Threading.Tasks;
 using Serilog;

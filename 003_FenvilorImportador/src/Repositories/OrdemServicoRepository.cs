@@ -8,6 +8,7 @@ using FenvilorImportador.Helpers;
 using FenvilorImportador.Models;
 using FenvilorImportador.Services;
 using Cyreren.Helpers;
+using Salescope.Helpers;
 using Serilog;
 using Serilog.Core;
 

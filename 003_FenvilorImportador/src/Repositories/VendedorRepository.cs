@@ -3,6 +3,7 @@ using Fenvilor.Core;
 using FenvilorImportador.Models;
 using FenvilorImportador.Services;
 using Salescope.Helpers;
+using Cyreren.Helpers;
 using Serilog;
 using System.Collections.Concurrent;
 

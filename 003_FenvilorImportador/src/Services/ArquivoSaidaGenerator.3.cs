@@ -1,8 +1,6 @@
 using System.Net.Http;
 using Newtonsoft.Json;
 using Serilog.Core;
-using Fenvilor.Models;
-using Fenvilor.Services;
 using Salescope.Helpers;
 
 namespace FenvilorImportador.Services;

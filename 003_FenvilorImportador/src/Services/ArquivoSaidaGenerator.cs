@@ -4,17 +4,16 @@
  * builders return lazy sequences of strings, and callers then add them through the static locked
  * append. The header and the appends both use ISO-8859-1, so the whole file shares one encoding.
  */
+using FenvilorImportador.Core.Enums;
 using FenvilorImportador.Models;
 using Fenvilor.Core;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Salescope.Helpers;
 using System.Text;
-using FenvilorImportador.ServicosFenvilor;
 using Serilog;
 using Serilog.Events;
-using Segmento = FenvilorImportador.ServicosFenvilor.Segmento;
 using System.Collections.Concurrent;
-using FenvilorImportador.Fenvilor;
 
 namespace FenvilorImportador.Services
 {
@@ -90,6 +89,17 @@ namespace FenvilorImportador.Services
             return GetRegistrosVendaProduto(etapasPedidos).Concat(GetRegistrosNotaFiscal(empresa, etapasPedidos, eTipoNota.Venda, dadosEmpresa.NotasVenda))
                                                             .Concat(GetRegistrosNotaFiscal(empresa, etapasPedidos, eTipoNota.Remessa, dadosEmpresa.NotasRemessa))
                                                             .Concat(GetRegistrosNotaFiscal(empresa, etapasPedidos, eTipoNota.NotaImportada, dadosEmpresa.NotasImportadas));
+
+            // Pedidos ainda não faturados, apenas quando a opção de pedidos em aberto está ligada
+            IEnumerable<string> GetRegistrosVendaProduto(List<EtapaFaturamento> etapas) =>
+                !preferencias.UtilizaPedidosEmAberto
+                    ? []
+                    : dadosEmpresa.Pedidos.Values.Where(pedido => pedido.faturado != "S")
+                        .SelectMany(pedido => pedido.GetRegistrosSalescope(empresa.Nome, dadosEmpresa.Clientes, etapas));
+
+            IEnumerable<string> GetRegistrosNotaFiscal(Empresa empresa, List<EtapaFaturamento> etapas, eTipoNota tipo, List<JToken> notas) =>
+                notas.Where(nota => !empresa.NfIgnorar.Contains((string?)nota["ide"]?["nNF"]))
+                    .SelectMany(nota => Linhas(ExtrairNfFormatoSalescope(nota, empresa, preferencias, etapas, tipo, dadosEmpresa)));
         }
 
         public IEnumerable<string> GetRegistrosServicos(Empresa empresa, DadosDaEmpresa dadosEmpresa)
@@ -110,6 +120,18 @@ namespace FenvilorImportador.Services
                 _log.Error(ex, "[Preencher arquivo CSV {0}]: Erro", empresa.Nome);
                 throw;
             }
+
+            // Uma OS faturada por NFS-e entra pela linha da nota, não também como OS
+            IEnumerable<string> GetRegistrosOsAssociadasAVendas()
+            {
+                var osFaturadas = dadosEmpresa.NotasServico.Select(nfse => (string?)nfse["OrdemServico"]?["nCodigoOS"]).ToHashSet();
+                return dadosEmpresa.OrdensDeServico.Values.Where(os => !osFaturadas.Contains(os.codigoOS))
+                    .SelectMany(os => os.GetRegistrosSalescope(empresa.Nome, dadosEmpresa.Clientes, dadosEmpresa.Vendedores));
+            }
+
+            IEnumerable<string> GetRegistrosNotaServico(List<JToken> notas, List<EtapaFaturamento> etapas, List<string> nfseIgnorar) =>
+                notas.Where(nfse => !nfseIgnorar.Contains((string?)nfse["Cabecalho"]?["nNumeroNFSe"]))
+                    .SelectMany(nfse => Linhas(ExtrairNfseFormatoCyreren(nfse, empresa, dadosEmpresa, etapas)));
         }
     }
 }

@@ -1,0 +1,6 @@
+namespace FenvilorImportador.DTO;
+
+public record ListarCondPagRequest
+{
+    public string cDesCondPag { get; set; } = string.Empty;
+}
