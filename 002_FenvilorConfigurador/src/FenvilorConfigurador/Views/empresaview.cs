@@ -9,7 +9,7 @@
  * company.
  */
 #pragma warning disable CS8618
-using FenvilorConfigurador.Model;
+using Fenvilor.Core;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
@@ -296,10 +296,8 @@ namespace FenvilorConfigurador.Views
             Nome = empresa.Nome;
             ApiKey = empresa.ApiKey;
             ApiSecret = empresa.ApiSecret;
-            // A missing date is shown as the current moment, so saving a reopened company that had
-            // no dates stores that moment for both.
-            DataInicial = empresa.DataInicial ?? DateTime.Now;
-            DataFinal = empresa.DataFinal ?? DateTime.Now;
+            DataInicial = empresa.DataInicial;
+            DataFinal = empresa.DataFinal;
             TipoImportacaoCFOP = GetTipoImportacaoCfop(empresa);
             ExcecoesCFOP = string.Join(", ", empresa.CfopIgnorar);
             RestricaoCFOP = string.Join(", ", empresa.CfopExclusivo);
@@ -414,7 +412,7 @@ namespace FenvilorConfigurador.Views
             if (TipoImportacaoCFOP == eTipoImportacaoCFOP.Excecao && string.IsNullOrWhiteSpace(ExcecoesCFOP))
                 throw new Exception("Você selecionou a opção de excluir algumas CFOPs, porém não digitou nenhuma.");
 
-            if (TipoImportacaoCFOP == eTipoImportacaoCFOP.Restricao && string.IsNullOrEmpty(RestricaoCFOP))
+            if (TipoImportacaoCFOP == eTipoImportacaoCFOP.Restricao && string.IsNullOrWhiteSpace(RestricaoCFOP))
                 throw new Exception("Você selecionou a opção para importar algumas CFOPs, porém não digitou nenhuma.");
 
             if (DataInicial.HasValue && DataInicial.Value < new DateTime(1990, 1, 1))
