@@ -8,7 +8,7 @@ namespace FenvilorImportador.Services
     {
         public static async Task<T> ConsultaPadrao<T>(string url, ParametroChamada param)
         {
-            string apiConecta = "https://app.fenvilor.com.br/api/v1/";
+            string apiConecta = Environment.GetEnvironmentVariable("FENVILOR_API_URL") ?? "https://app.fenvilor.com.br/api/v1/";
             string urlCompleta = apiConecta + url;
             using HttpClient http = new();
             http.Timeout = TimeSpan.FromMinutes(10);
