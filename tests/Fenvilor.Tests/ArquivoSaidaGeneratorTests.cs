@@ -165,6 +165,7 @@ public class ArquivoSaidaGeneratorTests
         var linhas = Gerador.GetRegistrosServicos(new Empresa { Nome = "Alfa" }, dados).Select(l => l.Split(';')).ToList();
 
         Assert.Equal(["OS7002", "801"], linhas.Select(l => l[0]));
+        Assert.All(linhas, l => Assert.Equal(30, l.Length));
         Assert.Equal(["OS Faturada", "", "Ana Souza"], linhas[1][4..7]);
         Assert.Equal([N(350), N(350), "1"], linhas[1][18..21]);
         Assert.Equal("Faturar", linhas[1][^1]);

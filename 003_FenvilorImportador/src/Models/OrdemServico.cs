@@ -85,6 +85,7 @@ namespace FenvilorImportador.Models
                     telefone.Left(100),
                     StringExtensions.RemoveJunk(email.Left(100)),
                     "",
+                    "",
                     ""
                 );
                 yield return linha;
