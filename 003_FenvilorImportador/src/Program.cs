@@ -98,7 +98,9 @@ internal class Program
         if (_preferencias.Parametros.UtilizaNFVenda)
             taskx++;
 
-        if (_preferencias.Parametros.UtilizaNFServico)
+        // The 1 that taskx starts from is the orders' task, or the NFS-e task alone when only
+        // UtilizaNFServico is set.
+        if (_preferencias.Parametros.UtilizaNFServico && _preferencias.Parametros.UtilizaNFVenda)
             taskx++;
 
         return incempresa / taskx;
@@ -106,11 +108,12 @@ internal class Program
 
     /// <summary>
     /// percentualDeIncremento is the fraction of one task's share. With 11 points, 0.5 gives 5.5,
-    /// which Convert.ToInt32 rounds to 6, and 0.25 gives 2.75, which rounds to 3.
+    /// which is truncated to 5, and 0.25 gives 2.75, truncated to 2, so the parts of a share never
+    /// add up to more than the share.
     /// </summary>
     private static void IncrementaProgress(IProgress<double> progresso, double percentualDeIncremento = 1)
     {
-        var incremento = Convert.ToInt32(GetIncrementoPorTarefa() * (percentualDeIncremento / 1));
+        var incremento = (int)(GetIncrementoPorTarefa() * (percentualDeIncremento / 1));
         Interlocked.Add(ref _progressoAtual, incremento);
         progresso.Report(Convert.ToDouble(_progressoAtual) / 100);
     }
@@ -290,9 +293,9 @@ internal class Program
         }
 
         // The output folder is created here so the later CSV creation does not fail on a missing
-        // directory.
+        // directory. A plain file name has no folder part and goes to the working folder.
         var pathdir = Path.GetDirectoryName(_preferencias.Parametros.ArquivoSaida);
-        if (!Directory.Exists(pathdir))
+        if (!string.IsNullOrEmpty(pathdir) && !Directory.Exists(pathdir))
         {
             try
             {

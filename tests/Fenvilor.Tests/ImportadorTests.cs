@@ -17,6 +17,19 @@ public class ImportadorTests
 {
     static readonly string Pasta = AppContext.BaseDirectory;
     static readonly string Configuracao = Path.Combine(Pasta, "config-importador.json");
+    static readonly string Exemplo = Path.Combine(Pasta, "exemplo", "config-importador.json");
+
+    /// <summary>
+    /// The ERP stand-in on a free port of this machine, answering from the given data file.
+    /// </summary>
+    internal static ServidorFenvilor IniciarApi(string dados)
+    {
+        var ouvinte = new TcpListener(IPAddress.Loopback, 0);
+        ouvinte.Start();
+        var porta = ((IPEndPoint)ouvinte.LocalEndpoint).Port;
+        ouvinte.Stop();
+        return new ServidorFenvilor(porta, dados);
+    }
 
     static (string Saida, string PastaDeTrabalho) Executar(string? apiUrl = null)
     {
@@ -74,12 +87,8 @@ public class ImportadorTests
     [Fact]
     public void Exportacao_GravaAsVendasDasDuasEmpresasNoCsv()
     {
-        var ouvinte = new TcpListener(IPAddress.Loopback, 0);
-        ouvinte.Start();
-        var porta = ((IPEndPoint)ouvinte.LocalEndpoint).Port;
-        ouvinte.Stop();
-        using var api = new ServidorFenvilor(porta, Path.Combine(Pasta, "dados.json"));
-        File.Copy(Path.Combine(Pasta, "exemplo", "config-importador.json"), Configuracao, overwrite: true);
+        using var api = IniciarApi(Path.Combine(Pasta, "dados.json"));
+        File.Copy(Exemplo, Configuracao, overwrite: true);
 
         var (saida, pastaDeTrabalho) = Executar(api.Endereco);
 
@@ -97,5 +106,17 @@ public class ImportadorTests
         Assert.Contains(linhas, l => l.StartsWith($"OS000072;Beta Assistência Técnica;MG;Belo Horizonte;OS por Recibo;;Carla Dias;") && l.Contains($";{N(240)};{N(240)};2;"));
         Assert.Contains(linhas, l => l.StartsWith($"801;Beta Assistência Técnica;MG;Belo Horizonte;OS Faturada;;Carla Dias;") && l.EndsWith(";Faturar"));
         Assert.Equal(9, linhas.Length);
+    }
+
+    [Fact]
+    public void SaidaSemPasta_GravaOCsvNaPastaDeTrabalho()
+    {
+        using var api = IniciarApi(Path.Combine(Pasta, "dados.json"));
+        File.WriteAllText(Configuracao, File.ReadAllText(Exemplo).Replace("saida/vendas-salescope.csv", "vendas-salescope.csv"));
+
+        var (saida, pastaDeTrabalho) = Executar(api.Endereco);
+
+        Assert.Contains("Importação finalizada com sucesso", saida);
+        Assert.Equal(9, File.ReadAllLines(Path.Combine(pastaDeTrabalho, "vendas-salescope.csv")).Length);
     }
 }
