@@ -1,3 +1,4 @@
+using System.Globalization;
 using Fenvilor.Core;
 using FenvilorImportador.Core.Enums;
 using FenvilorImportador.Models;
@@ -160,14 +161,43 @@ public class ArquivoSaidaGeneratorTests
     [Fact]
     public void OrdemDeServico_FaturadaPorNfse_EntraUmaVezSo()
     {
-        var dados = Dados(ordens: [OS("7001"), OS("7002"), OS("7003")], nfses: [Nfse("801", "7001"), Nfse("802", "7003", status: "C")]);
+        var aberta = OS("7002");
+        aberta.numeroOS = "000000007002";
+        var dados = Dados(ordens: [OS("7001"), aberta, OS("7003")], nfses: [Nfse("801", "7001"), Nfse("802", "7003", status: "C")]);
 
         var linhas = Gerador.GetRegistrosServicos(new Empresa { Nome = "Alfa" }, dados).Select(l => l.Split(';')).ToList();
 
-        Assert.Equal(["OS7002", "801"], linhas.Select(l => l[0]));
+        Assert.Equal(["OS00007002", "801"], linhas.Select(l => l[0]));
         Assert.All(linhas, l => Assert.Equal(30, l.Length));
         Assert.Equal(["OS Faturada", "", "Ana Souza"], linhas[1][4..7]);
         Assert.Equal([N(350), N(350), "1"], linhas[1][18..21]);
         Assert.Equal("Faturar", linhas[1][^1]);
+    }
+
+    [Theory]
+    [InlineData("pt-BR")]
+    [InlineData("en-US")]
+    public void NumerosEDatasDoErp_LidosIgualEmQualquerCultura(string cultura)
+    {
+        var anterior = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo(cultura);
+        try
+        {
+            // 2 unidades a 210.5 com 0.5 devolvida no pedido: 1.5 unidade por 157.875, custo 60.5 cada
+            var nota = Nota("1001", "5102");
+            nota["det"]![0]!["prod"]!["vTotItem"] = 210.5;
+            nota["det"]![0]!["prod"]!["nCMCUnitario"] = 60.5;
+            nota["det"]![0]!["itemPedido"]!["nItemQtdDevolvida"] = 0.5;
+
+            var linha = Assert.Single(Notas(Dados([nota])));
+            Assert.Equal(["05", "03", "2026", N(157.875m), N(67.125m), 1.5m.ToString()], linha[15..21]);
+
+            var nfse = Assert.Single(Gerador.GetRegistrosServicos(new Empresa(), Dados(ordens: [OS("7001")], nfses: [Nfse("801", "7001")])));
+            Assert.Equal(["20", "04", "2026"], nfse.Split(';')[15..18]);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = anterior;
+        }
     }
 }

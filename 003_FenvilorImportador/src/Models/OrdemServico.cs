@@ -26,7 +26,7 @@ namespace FenvilorImportador.Models
 
             if (this.cancelado == "S") yield break;
 
-            var nf = "OS" + this.numeroOS.Left(8);
+            var nf = "OS" + this.numeroOS.Right(8);
             var filial = nomeEmpresa;
             var estado = cliente?.estado ?? "ND";
             var cidade = cliente != null ? cliente.cidade.Left(50) : "ND";

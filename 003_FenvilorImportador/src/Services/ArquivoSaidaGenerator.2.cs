@@ -2,6 +2,7 @@ using FenvilorImportador.Extensions;
 using FenvilorImportador.Helpers;
 using FenvilorImportador.Models;
 using Fenvilor.Core;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -39,7 +40,7 @@ namespace FenvilorImportador.Services
                 string vendedor = ""; // Vendedor da pedido
                 string status = "Faturado";
                 string cliente_nome_fantasia = cliente.nomeFantasia.Left(50);
-                DateTime emissao = Convert.ToDateTime(((string)notaFiscal["ide"]["dEmi"]));
+                DateTime emissao = Convert.ToDateTime(((string)notaFiscal["ide"]["dEmi"]), CultureInfo.GetCultureInfo("pt-BR"));
                 string endereco = $"{cliente.endereco}, {cliente.bairro}, {cliente.numero.Left(150)}";
                 string cep = cliente.cep;
                 string fone = cliente.GetTelefones();
@@ -74,24 +75,24 @@ namespace FenvilorImportador.Services
                             if (nomeDoItem.Contains("(COMPLETO) 50X") && codigoSap != "2801981")
                                 Console.WriteLine("");
 
-                            decimal qtdDaNota = decimal.Parse(((string)nfe["prod"]["qCom"]).Replace(".", ","));
+                            decimal qtdDaNota = decimal.Parse(((string)nfe["prod"]["qCom"]).Replace(".", ","), CultureInfo.GetCultureInfo("pt-BR"));
 
                             // Valor do frete repetido
-                            decimal frete = decimal.Parse(((string)nfe["prod"]["vOutro"]).Replace(".", ","));
+                            decimal frete = decimal.Parse(((string)nfe["prod"]["vOutro"]).Replace(".", ","), CultureInfo.GetCultureInfo("pt-BR"));
                             decimal valor;
                             if (!preferencias.AbateImpostos)
                             {
-                                valor = frete + decimal.Parse(((string)nfe["prod"]["vTotItem"]).Replace(".", ","));
+                                valor = frete + decimal.Parse(((string)nfe["prod"]["vTotItem"]).Replace(".", ","), CultureInfo.GetCultureInfo("pt-BR"));
                             }
                             else
                             {
-                                valor = decimal.Parse(((string)nfe["prod"]["vProd"]).Replace(".", ","));
+                                valor = decimal.Parse(((string)nfe["prod"]["vProd"]).Replace(".", ","), CultureInfo.GetCultureInfo("pt-BR"));
                             }
 
                             // Valor da nota (apenas os descontos do pedido são contabilizados)
                             decimal valorDaNota = valor;
                             if (preferencias.UtilizaDescontoPedido)
-                                valorDaNota = valorDaNota - decimal.Parse(((string)nfe["prod"]["vDesc"]).Replace(".", ","));
+                                valorDaNota = valorDaNota - decimal.Parse(((string)nfe["prod"]["vDesc"]).Replace(".", ","), CultureInfo.GetCultureInfo("pt-BR"));
 
                             if (devolucao != null)
                             {
@@ -101,14 +102,14 @@ namespace FenvilorImportador.Services
 
                             // Aplica o frete
                             if (preferencias.UtilizaValorFrete)
-                                valorDaNota = valorDaNota + decimal.Parse(((string)nfe["prod"]["vFrete"]).Replace(".", ","));
+                                valorDaNota = valorDaNota + decimal.Parse(((string)nfe["prod"]["vFrete"]).Replace(".", ","), CultureInfo.GetCultureInfo("pt-BR"));
 
                             // Calcula o valor de custo para quantidade informada
                             var nItemQtdDevolvida = ((string)nfe["itemPedido"]["nItemQtdDevolvida"]);
                             
-                            if (!string.IsNullOrWhiteSpace(nItemQtdDevolvida) && System.Convert.ToDecimal(nItemQtdDevolvida) != 0)
+                            if (!string.IsNullOrWhiteSpace(nItemQtdDevolvida) && System.Convert.ToDecimal(nItemQtdDevolvida.Replace(".", ","), CultureInfo.GetCultureInfo("pt-BR")) != 0)
                             {
-                                decimal qtdDevolvida = System.Convert.ToDecimal(nItemQtdDevolvida);
+                                decimal qtdDevolvida = System.Convert.ToDecimal(nItemQtdDevolvida.Replace(".", ","), CultureInfo.GetCultureInfo("pt-BR"));
                                 decimal valorUnitario = qtdDaNota != 0 ? valorDaNota / qtdDaNota : 0;
                                 qtdDaNota -= qtdDevolvida;
                                 valorDaNota -= qtdDevolvida * valorUnitario;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Serilog.Core;
@@ -13,7 +14,7 @@ public partial class ArquivoSaidaGenerator
         var nCMCUnitario = prod["nCMCUnitario"];
         if (nCMCUnitario == null) return 0;
         var strVal = ((string)nCMCUnitario).Replace(".", ",");
-        if (decimal.TryParse(strVal, out var cmc))
+        if (decimal.TryParse(strVal, NumberStyles.Number, CultureInfo.GetCultureInfo("pt-BR"), out var cmc))
         {
             return cmc * qtde;
         }

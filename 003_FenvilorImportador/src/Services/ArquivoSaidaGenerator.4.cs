@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using FenvilorImportador.Extensions;
 using FenvilorImportador.Helpers;
@@ -52,7 +53,7 @@ namespace FenvilorImportador.Services
             string nota = "Faturado";
             string cliFastVenda = cliente.nomeFantasia.Left(50);
 
-            DateTime dataEmissao = Convert.ToDateTime((string)nfse["Emissao"]["cDataEmissao"]);
+            DateTime dataEmissao = Convert.ToDateTime((string)nfse["Emissao"]["cDataEmissao"], CultureInfo.GetCultureInfo("pt-BR"));
             string endereco = $"{cliente.endereco}, {cliente.bairro}, {cliente.numero.Left(150)}";
             string cep = cliente.cep;
             string telefones = cliente.GetTelefones();
