@@ -90,6 +90,7 @@ public static class ClienteRepository
                         empresa.Nome,
                         pagina
                     );
+                    throw;
                 }
             }
             log.Debug(

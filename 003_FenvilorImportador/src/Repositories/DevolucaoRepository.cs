@@ -1,3 +1,4 @@
+using System.Globalization;
 using Newtonsoft.Json.Linq;
 using Fenvilor.Core;
 using FenvilorImportador.Models;
@@ -29,6 +30,7 @@ public static class DevolucaoRepository
 
             for (var pagina = 1; pagina <= totalPaginas; pagina++)
             {
+                await timerRequisicao.Esperar();
                 var result = await CarregarListaNFDevolucao(
                     empresa.ApiKey,
                     empresa.ApiSecret,
@@ -52,7 +54,8 @@ public static class DevolucaoRepository
                         .Select(nfItensDev =>
                         {
                             var quantidade = decimal.Parse(
-                                ((string)nfItensDev["prod"]["qCom"]).Replace(".", ",")
+                                ((string)nfItensDev["prod"]["qCom"]).Replace(".", ","),
+                                CultureInfo.GetCultureInfo("pt-BR")
                             );
                             return new Devolucao
                             {
@@ -61,14 +64,16 @@ public static class DevolucaoRepository
                                 codigoProduto = (string)nfItensDev["nfProdInt"]["nCodProd"],
                                 qtde = quantidade,
                                 valorTotalItem = decimal.Parse(
-                                    ((string)nfItensDev["prod"]["vTotItem"]).Replace(".", ",")
+                                    ((string)nfItensDev["prod"]["vTotItem"]).Replace(".", ","),
+                                    CultureInfo.GetCultureInfo("pt-BR")
                                 ),
                                 custoTotal =
                                     decimal.Parse(
                                         ((string)nfItensDev["prod"]["nCMCUnitario"]).Replace(
                                             ".",
                                             ","
-                                        )
+                                        ),
+                                        CultureInfo.GetCultureInfo("pt-BR")
                                     ) * quantidade,
                             };
                         });

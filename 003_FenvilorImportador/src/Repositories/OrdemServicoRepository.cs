@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -30,9 +31,17 @@ namespace FenvilorImportador.Repositories
                 if (resultado == null)
                     return new List<OrdemServico>();
 
-                await timerRequisicao.Esperar();
-                JObject resultadoCanceladas = await ConsultarListaOrdemServicoCanceladas(empresa.ApiKey, empresa.ApiSecret, 1, dataInicial);
-                var canceladasCodigos = resultadoCanceladas?["osCadastro"]?.Select(x => (string)x["Cabecalho"]["nCodOS"]).ToArray();
+                // Every page of the cancelled list, with codes stripped of leading zeros like codigoOS
+                var canceladasCodigos = new List<string>();
+                for (int pagina = 1, totalPaginasCanceladas = 1; pagina <= totalPaginasCanceladas; pagina++)
+                {
+                    await timerRequisicao.Esperar();
+                    JObject resultadoCanceladas = await ConsultarListaOrdemServicoCanceladas(empresa.ApiKey, empresa.ApiSecret, pagina, dataInicial);
+                    if (resultadoCanceladas == null)
+                        break;
+                    totalPaginasCanceladas = (int)resultadoCanceladas["total_de_paginas"];
+                    canceladasCodigos.AddRange(resultadoCanceladas["osCadastro"].Select(x => ((string)x["Cabecalho"]["nCodOS"]).RemoveFirstZeros()));
+                }
 
                 int totalPaginas = (int)resultado["total_de_paginas"];
 
@@ -59,7 +68,7 @@ namespace FenvilorImportador.Repositories
                             etapa = ((string)os["Cabecalho"]["cEtapa"]).Trim(),
                             temRecibo = ((string)os["Email"]["cEnvRecibo"]).Trim(),
                             numRecibo = (string)os["InformacoesAdicionais"]["cNumRecibo"] ?? "",
-                            dataServico = Convert.ToDateTime((string)os["Cabecalho"]["dDtPrevisao"]),
+                            dataServico = Convert.ToDateTime((string)os["Cabecalho"]["dDtPrevisao"], CultureInfo.GetCultureInfo("pt-BR")),
                             cancelado = ((string)os["InfoCadastro"]["cCancelada"]).Trim(),
                             itens = new List<OrdemServicoItem>()
                         };
@@ -108,7 +117,7 @@ namespace FenvilorImportador.Repositories
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
-                return null;
+                throw;
             }
         }
 
@@ -128,7 +137,7 @@ namespace FenvilorImportador.Repositories
     catch (Exception ex)
     {
         Console.WriteLine(ex.ToString());
-        return null;
+        throw;
     }
 }
     }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Newtonsoft.Json.Linq;
 using Fenvilor.Core;
 using FenvilorImportador.Helpers;
@@ -83,8 +84,8 @@ public static class PedidoRepository
 							faturado = (string)listaPedido["infoCadastro"]!["faturado"]!,
 							codigoVendedor = (long)listaPedido["informacoes_adicionais"]!["codVend"]!,
 							nomeVendedor = nomeVendedor,
-							dataInclusao = Convert.ToDateTime((string)listaPedido["infoCadastro"]!["dInc"]!),
-							dataFaturamento = Convert.ToDateTime((string)listaPedido["infoCadastro"]!["dFat"]!),
+							dataInclusao = Convert.ToDateTime((string)listaPedido["infoCadastro"]!["dInc"]!, CultureInfo.GetCultureInfo("pt-BR")),
+							dataFaturamento = Convert.ToDateTime((string)listaPedido["infoCadastro"]!["dFat"]!, CultureInfo.GetCultureInfo("pt-BR")),
 							itens = new List<PedidoProduto>()
 						};
 
@@ -172,7 +173,7 @@ public static class PedidoRepository
 		catch (Exception e)
 		{
 			Console.WriteLine(e.ToString());
-			return null;
+			throw;
 		}
 	}
 }

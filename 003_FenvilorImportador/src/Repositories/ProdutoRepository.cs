@@ -68,13 +68,13 @@ public static class ProdutoRepository
 							{
 								JToken? jtoken = null;
 
-								jtoken = json.Where(p => (int)p["nCodCaract"] == empresa.Caracteristicas[1].nCodCaract).FirstOrDefault();
+								jtoken = json.Where(p => (int)p["nCodCaract"] == empresa.Caracteristicas.GetValueOrDefault(1)?.nCodCaract).FirstOrDefault();
 								produto.categoria1 = jtoken != null ? (string)jtoken["cConteudo"] : NAO_DISPONIVEL;
 
-								jtoken = json.Where(p => (int)p["nCodCaract"] == empresa.Caracteristicas[2].nCodCaract).FirstOrDefault();
+								jtoken = json.Where(p => (int)p["nCodCaract"] == empresa.Caracteristicas.GetValueOrDefault(2)?.nCodCaract).FirstOrDefault();
 								produto.categoria2 = jtoken != null ? (string)jtoken["cConteudo"] : NAO_DISPONIVEL;
 
-								jtoken = json.Where(p => (int)p["nCodCaract"] == empresa.Caracteristicas[3].nCodCaract).FirstOrDefault();
+								jtoken = json.Where(p => (int)p["nCodCaract"] == empresa.Caracteristicas.GetValueOrDefault(3)?.nCodCaract).FirstOrDefault();
 								produto.categoria3 = jtoken != null ? (string)jtoken["cConteudo"] : NAO_DISPONIVEL;
 							}
 						}
