@@ -1,7 +1,7 @@
 /*
  * Builds the importer's logger, which accepts every level and writes to the debug output and to a
  * daily rolling file. The file sink keeps 31 files and caps each one's size. A separate console
- * branch prints only the message text of Information events.
+ * branch prints only the message text of Information events, and of Debug events in a Debug build.
  */
 using Salescope.Helpers;
 using Serilog;
@@ -30,7 +30,7 @@ namespace FenvilorImportador.Helpers
                     rollingInterval: RollingInterval.Day,
                     retainedFileCountLimit: 31)
                 .WriteTo.Logger(lc => lc
-                    .Filter.ByIncludingOnly(evt => evt.Level == LogEventLevel.Information)
+                    .Filter.ByIncludingOnly(evt => evt.Level <= LogEventLevel.Information)
                     .WriteTo.Console(consoleMinimumLevel, outputTemplate: "{Message:lj}{NewLine}{Exception}"))
                 .CreateLogger();
         }

@@ -30,7 +30,7 @@ namespace FenvilorConfigurador.Helpers
                     rollingInterval: RollingInterval.Day,
                     retainedFileCountLimit: 31)
                 .WriteTo.Logger(lc => lc
-                    .Filter.ByIncludingOnly(evt => evt.Level == LogEventLevel.Information)
+                    .Filter.ByIncludingOnly(evt => evt.Level <= LogEventLevel.Information)
                     .WriteTo.Console(consoleMinimumLevel, outputTemplate: "{Message:lj}{NewLine}{Exception}"))
                 .CreateLogger();
         }
