@@ -55,10 +55,10 @@ internal class Program
             if (!await ValidaParametrosAsync())
                 return;
 
-            var aosg = new ArquivoSaidaGenerator(_log);
+            var gerador = new ArquivoSaidaGenerator(_log);
             // The file is created once, before any company starts, so every company writes into
             // the same empty file.
-            aosg.CriaCSVVazio(_caminhoArquivoCSV);
+            gerador.CriaCSVVazio(_caminhoArquivoCSV);
 
             using var progressBar = new ProgressBar();
             _incrementoPorTarefa = GetIncrementoPorTarefa();
@@ -87,23 +87,23 @@ internal class Program
     }
 
     /// <summary>
-    /// Example: 3 companies with both note flags on gives 100 / 3 = 33 points per company and taskx
-    /// = 3, so 11 points per task. Validation has already rejected a zero company count, which
+    /// Example: 3 companies with both note flags on gives 100 / 3 = 33 points per company and 3
+    /// tasks, so 11 points per task. Validation has already rejected a zero company count, which
     /// would divide by zero.
     /// </summary>
     private static int GetIncrementoPorTarefa()
     {
-        var incempresa = (100 / _preferencias.Empresas.Count);
-        var taskx = 1;
+        var incrementoPorEmpresa = 100 / _preferencias.Empresas.Count;
+        var tarefas = 1;
         if (_preferencias.Parametros.UtilizaNFVenda)
-            taskx++;
+            tarefas++;
 
-        // The 1 that taskx starts from is the orders' task, or the NFS-e task alone when only
+        // The 1 that tarefas starts from is the orders' task, or the NFS-e task alone when only
         // UtilizaNFServico is set.
         if (_preferencias.Parametros.UtilizaNFServico && _preferencias.Parametros.UtilizaNFVenda)
-            taskx++;
+            tarefas++;
 
-        return incempresa / taskx;
+        return incrementoPorEmpresa / tarefas;
     }
 
     /// <summary>
@@ -113,7 +113,7 @@ internal class Program
     /// </summary>
     private static void IncrementaProgress(IProgress<double> progresso, double percentualDeIncremento = 1)
     {
-        var incremento = (int)(GetIncrementoPorTarefa() * (percentualDeIncremento / 1));
+        var incremento = (int)(GetIncrementoPorTarefa() * percentualDeIncremento);
         Interlocked.Add(ref _progressoAtual, incremento);
         progresso.Report(Convert.ToDouble(_progressoAtual) / 100);
     }
@@ -128,7 +128,7 @@ internal class Program
         {
             _log.Debug("[Empresa {0}]: Iniciando importação...", empresa.Nome);
 
-            var dadosEmpresaTaskRetorno = EtapaFaturamentoService.GetAll(empresa, _log);
+            var etapasTaskRetorno = EtapaFaturamentoService.GetAll(empresa, _log);
             var vendedoresTaskRetorno = VendedorRepository.GetAllAsync(_preferencias, empresa, _log);
             var produtosTaskRetorno = ProdutoRepository.GetAllAsync(_preferencias, empresa, _log);
             var clientesTaskRetorno = ClienteRepository.GetAllAsync(_preferencias, empresa, _log);
@@ -155,20 +155,20 @@ internal class Program
                 NotasRemessa = (await notasTaskRetorno).NotasRemessa,
                 NotasImportadas = (await notasTaskRetorno).NotasImportadas,
                 NotasServico = await notasServicoTaskRetorno,
-                Etapas = await dadosEmpresaTaskRetorno,
+                Etapas = await etapasTaskRetorno,
             };
 
-            var aosg = new ArquivoSaidaGenerator(_log);
+            var gerador = new ArquivoSaidaGenerator(_log);
 
             // When a flag is off, the matching fetchers have already returned empty collections,
             // and no lines are produced for that kind.
             var registrosNotas = (!_preferencias.Parametros.UtilizaNFVenda)
                 ? Array.Empty<string>()
-                : aosg.GetRegistrosNota(empresa, _preferencias.Parametros, dadosDaEmpresa);
+                : gerador.GetRegistrosNota(empresa, _preferencias.Parametros, dadosDaEmpresa);
 
             var registrosServicos = (!_preferencias.Parametros.UtilizaNFServico)
                 ? Array.Empty<string>()
-                : aosg.GetRegistrosServicos(empresa, dadosDaEmpresa);
+                : gerador.GetRegistrosServicos(empresa, dadosDaEmpresa);
 
             // Within a company, note lines come before service lines. The order between companies
             // follows which company finishes first.
@@ -194,14 +194,14 @@ internal class Program
         if (!_preferencias.Parametros.UtilizaNFVenda)
             return (new List<JToken>(), new List<JToken>(), new List<JToken>());
 
-        var NotasVendaTaskRetorno = await NFRepository.GetAllAsync(empresa, eTipoNota.Venda, _log);
+        var notasVenda = await NFRepository.GetAllAsync(empresa, eTipoNota.Venda, _log);
         IncrementaProgress(_progresso, 0.5d);
-        var NotasRemessaTaskRetorno = await NFRepository.GetAllAsync(empresa, eTipoNota.Remessa, _log);
+        var notasRemessa = await NFRepository.GetAllAsync(empresa, eTipoNota.Remessa, _log);
         IncrementaProgress(_progresso, 0.25d);
-        var NotasImportadasTaskRetorno = await NFRepository.GetAllAsync(empresa, eTipoNota.NotaImportada, _log);
+        var notasImportadas = await NFRepository.GetAllAsync(empresa, eTipoNota.NotaImportada, _log);
         IncrementaProgress(_progresso, 0.25d);
 
-        return (NotasVendaTaskRetorno, NotasRemessaTaskRetorno, NotasImportadasTaskRetorno);
+        return (notasVenda, notasRemessa, notasImportadas);
     }
 
     static async Task<List<JToken>> GetNotasServico(Empresa empresa)
@@ -320,10 +320,10 @@ internal class Program
     /// Asks for the first page of up to 200 companies and returns only the first entry. An empty
     /// list throws NullReferenceException.
     /// </summary>
-    private static async Task<JObject> ConsultarEmpresa(string _APPKEY, string _APPSECRET,
+    private static async Task<JObject> ConsultarEmpresa(string apiKey, string apiSecret,
         string nomeEmpresa)
     {
-        var parametrosDeChamada = new ParametroChamada("ListarEmpresas", _APPKEY, _APPSECRET);
+        var parametrosDeChamada = new ParametroChamada("ListarEmpresas", apiKey, apiSecret);
         parametrosDeChamada.SetParam("pagina", "1");
         parametrosDeChamada.SetParam("registros_por_pagina", 200.ToString());
         parametrosDeChamada.SetParam("apenas_importado_api", "N");

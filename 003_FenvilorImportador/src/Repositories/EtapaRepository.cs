@@ -22,7 +22,7 @@ namespace FenvilorImportador.Repositories
                 log.Debug("[Retorna etapas {0}]: Iniciando...", empresa.Nome);
                 ConcurrentBag<EtapaCadastroDTO> etapas = new ConcurrentBag<EtapaCadastroDTO>();
 
-                (int totalPaginas, int totalRegistros) = await CarregarInfoResutladoPaginacao(empresa);
+                (int totalPaginas, int totalRegistros) = await CarregarInfoResultadoPaginacao(empresa);
                 if (totalRegistros == 0) return new List<EtapaCadastroDTO>();
                 await Task.Delay(1000);
                 var limiter = new TaskLimiter(1, TimeSpan.FromMilliseconds(300));
@@ -69,7 +69,7 @@ namespace FenvilorImportador.Repositories
 
             return await APIServices.ConsultaPadrao<JObject>("produtos/etapafat/", parametros);
         }
-        private static async Task<(int, int)> CarregarInfoResutladoPaginacao(Fenvilor.Core.Empresa empresa)
+        private static async Task<(int, int)> CarregarInfoResultadoPaginacao(Fenvilor.Core.Empresa empresa)
         {
 
             JObject resultado = await ConsultarListaEtapas(empresa.ApiKey, empresa.ApiSecret, 1);

@@ -21,7 +21,7 @@ namespace FenvilorImportador.Repositories
             {
                 log.Debug("[Retorna NFs de {0} de {1}]: Iniciando...", tipoNota, empresa.Nome);
 
-                (int totalRegistros, int totalPaginas) = await CarregarInfoResutladoPaginacao(empresa, tipoNota, log);
+                (int totalRegistros, int totalPaginas) = await CarregarInfoResultadoPaginacao(empresa, tipoNota, log);
                 if (totalRegistros == 0) return new List<JToken>();
 
                 var notas = new List<JToken>();
@@ -73,7 +73,7 @@ namespace FenvilorImportador.Repositories
             }
 
         }
-        private static async Task<(int, int)> CarregarInfoResutladoPaginacao(Fenvilor.Core.Empresa empresa, eTipoNota tipoNota, ILogger log)
+        private static async Task<(int, int)> CarregarInfoResultadoPaginacao(Fenvilor.Core.Empresa empresa, eTipoNota tipoNota, ILogger log)
         {
 
             JObject resultado = await CarregarListaNF(empresa.ApiKey, empresa.ApiSecret, 1, tipoNota, log, empresa.DataInicial, empresa.DataFinal);

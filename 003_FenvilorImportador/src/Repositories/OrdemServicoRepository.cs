@@ -22,7 +22,7 @@ namespace FenvilorImportador.Repositories
             try
             {
                 log.Debug("[Retorna ordens de serviço {0}]: Iniciando...", empresa.Nome);
-                var ordemServico = new List<OrdemServico>();
+                var ordensServico = new List<OrdemServico>();
                 var timerRequisicao = new TimerRequisicao(4, 100);
                 var dataInicial = empresa.DataInicial ?? DateTime.MinValue;
 
@@ -56,10 +56,10 @@ namespace FenvilorImportador.Repositories
                     foreach (JToken os in lista)
                     {
                         string codigoOS = ((string)os["Cabecalho"]["nCodOS"]).RemoveFirstZeros();
-                        if (canceladasCodigos?.Contains(codigoOS) == true)
+                        if (canceladasCodigos.Contains(codigoOS))
                             continue;
 
-                        var nf = new OrdemServico
+                        var ordemServico = new OrdemServico
                         {
                             numeroOS = (string)os["Cabecalho"]["cNumOS"],
                             codigoOS = ((string)os["Cabecalho"]["nCodOS"]).RemoveFirstZeros(),
@@ -76,7 +76,7 @@ namespace FenvilorImportador.Repositories
 
                         foreach (var item in os["ServicosPrestados"])
                         {
-                            nf.itens.Add(new OrdemServicoItem
+                            ordemServico.itens.Add(new OrdemServicoItem
                             {
                                 descricao = (string)item["cDescServ"],
                                 quantidade = (decimal)item["nQtde"],
@@ -86,13 +86,13 @@ namespace FenvilorImportador.Repositories
                             });
                         }
 
-                        ordemServico.Add(nf);
+                        ordensServico.Add(ordemServico);
                     }
 
                 }
 
-                log.Debug("[Retorna ordens de serviço {0}]: {1} ordens de serviço encontradas", empresa.Nome, ordemServico.Count);
-                return ordemServico;
+                log.Debug("[Retorna ordens de serviço {0}]: {1} ordens de serviço encontradas", empresa.Nome, ordensServico.Count);
+                return ordensServico;
             }
             catch (Exception ex)
             {
@@ -122,23 +122,23 @@ namespace FenvilorImportador.Repositories
         }
 
         private static async Task<JObject> ConsultarListaOrdemServicoCanceladas(string apiKey, string apiSecret, int pagina, DateTime dataInicial)
-{
-    try
-    {
-        ParametroChamada parametros = new ParametroChamada("ListarOS", apiKey, apiSecret);
-        parametros.SetParam("pagina", pagina.ToString());
-        parametros.SetParam("registros_por_pagina", 200.ToString());
-        parametros.SetParam("apenas_importado_api", "N");
-        parametros.SetParam("filtrar_por_status", "C");
-        parametros.SetParam("filtrar_por_data_de", dataInicial.ToString("dd/MM/yyyy"));
+        {
+            try
+            {
+                ParametroChamada parametros = new ParametroChamada("ListarOS", apiKey, apiSecret);
+                parametros.SetParam("pagina", pagina.ToString());
+                parametros.SetParam("registros_por_pagina", 200.ToString());
+                parametros.SetParam("apenas_importado_api", "N");
+                parametros.SetParam("filtrar_por_status", "C");
+                parametros.SetParam("filtrar_por_data_de", dataInicial.ToString("dd/MM/yyyy"));
 
-        return await APIServices.ConsultaPadrao<JObject>("servicos/os/", parametros);
-    }
-    catch (Exception ex)
-    {
-        Console.WriteLine(ex.ToString());
-        throw;
-    }
-}
+                return await APIServices.ConsultaPadrao<JObject>("servicos/os/", parametros);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.ToString());
+                throw;
+            }
+        }
     }
 }

@@ -108,9 +108,9 @@ public static class ProdutoRepository
 		return json;
 	}
 
-	private static async Task<JArray?> ConsultarProdutoCaracteristica(string codigo, string _APPKEY, string _APPSECRET)
+	private static async Task<JArray?> ConsultarProdutoCaracteristica(string codigo, string apiKey, string apiSecret)
 	{
-		var paramsChamada = new ParametroChamada("ListarCaractProduto", _APPKEY, _APPSECRET);
+		var paramsChamada = new ParametroChamada("ListarCaractProduto", apiKey, apiSecret);
 		paramsChamada.SetParam("nPagina", "1");
 		paramsChamada.SetParam("nRegPorPagina", QTD_REGISTROS_PAGINA.ToString());
 		paramsChamada.SetParam("nCodProd", codigo.ToString());

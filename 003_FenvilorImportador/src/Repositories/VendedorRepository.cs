@@ -33,8 +33,8 @@ public static class VendedorRepository
 			// Limit the number of concurrent requests
 			var limiter = new TaskLimiter(maxConcurrency: 1, TimeSpan.FromMilliseconds(300));
 
-			await Task.Delay(1000); // aguarde par evitar: "[ConsultaVendedor]: Consumo redundante detectado."
-									// Process each page in parallel
+			await Task.Delay(1000); // aguarde para evitar: "[ConsultaVendedor]: Consumo redundante detectado."
+			// Process each page in parallel
 			await Task.WhenAll(
 				Enumerable.Range(1, totalPaginas)
 					.AsParallel()
@@ -47,15 +47,15 @@ public static class VendedorRepository
 
 							foreach (var cadastro in cadastros)
 							{
-								var vendesor = new Vendedor()
+								var vendedor = new Vendedor()
 								{
 									codigoVendedor = (long)cadastro["codigo"],
 									nome = (string)cadastro["nome"],
 								};
 
-								if (vendesor != null)
+								if (vendedor != null)
 								{
-									vendedores.Add(vendesor);
+									vendedores.Add(vendedor);
 								}
 							}
 						});

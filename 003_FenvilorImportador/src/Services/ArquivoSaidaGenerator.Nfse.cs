@@ -46,12 +46,12 @@ namespace FenvilorImportador.Services
             string empresaNome = empresa.Nome;
             string uf = cliente.estado;
             string cidade = cliente.cidade.Left(50);
-            string itemDescricao = "OS Faturada";
-            string codigoItem = "";
+            string situacao = "OS Faturada";
+            string gerente = "";
             string vendedorNome = vendedor != null ? vendedor.nome : "Vendedor não informado";
-            string observacao = "";
-            string nota = "Faturado";
-            string cliFastVenda = cliente.nomeFantasia.Left(50);
+            string canal = "";
+            string segmento = "Faturado";
+            string clienteNomeFantasia = cliente.nomeFantasia.Left(50);
 
             DateTime dataEmissao = Convert.ToDateTime((string)nfse["Emissao"]["cDataEmissao"], CultureInfo.GetCultureInfo("pt-BR"));
             string endereco = $"{cliente.endereco}, {cliente.bairro}, {cliente.numero.Left(150)}";
@@ -69,12 +69,12 @@ namespace FenvilorImportador.Services
             foreach (var itemServico in os.itens)
             {
                 var descricaoItem = itemServico?.descricao ?? "Descrição do serviço não informada";
-                var valorItem = itemServico?.quantidade ?? 0;
+                var quantidadeItem = itemServico?.quantidade ?? 0;
                 var valorTotalItem = itemServico == null ? 0 : itemServico.valorUnitario * itemServico.quantidade - itemServico.valorDesconto; 
                 var valorFreteItem = 0;
                 var baseIcmsItem = valorTotalItem - valorFreteItem;
 
-                var registro = new Registro(numero, empresaNome, uf, cidade, itemDescricao, codigoItem, vendedorNome, observacao, nota, "Serviço", "", "", "", descricaoItem, cliFastVenda, dataEmissao, valorTotalItem, baseIcmsItem, valorItem, new CNPJ(cnpjParteInicial, cnpjParteFinal), endereco, cep, telefones, email, "", "", "", "", "", etapaFaturar);
+                var registro = new Registro(numero, empresaNome, uf, cidade, situacao, gerente, vendedorNome, canal, segmento, "Serviço", "", "", "", descricaoItem, clienteNomeFantasia, dataEmissao, valorTotalItem, baseIcmsItem, quantidadeItem, new CNPJ(cnpjParteInicial, cnpjParteFinal), endereco, cep, telefones, email, "", "", "", "", "", etapaFaturar);
 
                 // Convertendo a instância da classe Registro para uma string e adicionando ao StringBuilder
                 stringBuilder.AppendLine(registro.ConvertToText());
