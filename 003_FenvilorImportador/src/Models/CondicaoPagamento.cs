@@ -5,7 +5,6 @@
  * FromRequest fills both code and description from the same field and leaves the other defaults.
  * ToString formats the result for display.
  */
-using System.Diagnostics.CodeAnalysis;
 using Fenvilor.CondPag;
 using FenvilorImportador.DTO;
 
@@ -26,21 +25,6 @@ namespace FenvilorImportador.Models;
 /// </summary>
 public record CondicaoPagamento
 {
-    public CondicaoPagamento() { }
-
-    /// <summary>
-    /// Copy constructor behind with-expressions; it copies all four properties, and
-    /// SetsRequiredMembers covers the required Codigo.
-    /// </summary>
-    [SetsRequiredMembers]
-    protected CondicaoPagamento(CondicaoPagamento original)
-    {
-        Codigo = original.Codigo;
-        Descricao = original.Descricao;
-        Simples = original.Simples;
-        Parcelas = original.Parcelas;
-    }
-
     /// <summary>
     /// Número de identificação da condição de pagamento.
     /// </summary>
@@ -70,15 +54,13 @@ public record CondicaoPagamento
         // A blank cDescricao such as " " gives way to cDesCondPag. Simples is true only for an
         // uppercase S.
         // Parcelas takes the DTO count and replaces the default of 1.
-        var condPagamento = new CondicaoPagamento
+        return new CondicaoPagamento
         {
             Codigo = item.cCodIntCondPag?.Trim() ?? item.cCodigo.Trim(),
             Descricao = (string.IsNullOrWhiteSpace(item.cDescricao) ? item.cDesCondPag ?? string.Empty : item.cDescricao).Trim(),
             Simples = item.cSimples == "S",
             Parcelas = item.nNrParcelas
         };
-
-        return condPagamento;
     }
 
     /// <summary>
@@ -88,13 +70,11 @@ public record CondicaoPagamento
     public static CondicaoPagamento FromRequest(ListarCondPagRequest request)
     {
         // Simples stays false and Parcelas keeps its default of 1.
-        var condPagamento = new CondicaoPagamento
+        return new CondicaoPagamento
         {
             Codigo = request.cDesCondPag.Trim(),
             Descricao = request.cDesCondPag.Trim(),
         };
-
-        return condPagamento;
     }
 
     public override string ToString()

@@ -3,7 +3,6 @@
  * inactive flag from a letter code. It parses the stage type from a numeric string passed
  * separately from the DTO.
  */
-using System.Diagnostics.CodeAnalysis;
 using FenvilorImportador.Core.Enums;
 using FenvilorImportador.DTO;
 
@@ -11,22 +10,6 @@ namespace FenvilorImportador.Models;
 
 public record EtapaFaturamento
 {
-    public EtapaFaturamento() { }
-
-    /// <summary>
-    /// Copy constructor behind with-expressions; SetsRequiredMembers is needed because it assigns
-    /// the required Tipo.
-    /// </summary>
-    [SetsRequiredMembers]
-    protected EtapaFaturamento(EtapaFaturamento original)
-    {
-        Codigo = original.Codigo;
-        DescricaoPadrao = original.DescricaoPadrao;
-        Descricao = original.Descricao;
-        Inativo = original.Inativo;
-        Tipo = original.Tipo;
-    }
-
     public string Codigo { get; set; } = string.Empty;
     public string DescricaoPadrao { get; set; } = string.Empty;
     public string Descricao { get; set; } = string.Empty;
@@ -42,14 +25,13 @@ public record EtapaFaturamento
         // Only S or s marks the stage inactive; any other value, including null, gives false.
         // int.Parse throws on a non-numeric type code, and a code such as "50" is cast to the enum
         // value 50.
-        var item = new EtapaFaturamento
+        return new EtapaFaturamento
         {
             Codigo = dto.cCodigo.Trim(),
             DescricaoPadrao = dto.cDescrPadrao.Trim(),
             Descricao = dto.cDescricao.Trim(),
-            Inativo = dto.cInativo == "S" || dto.cInativo == "s" ? true : false,
+            Inativo = dto.cInativo == "S" || dto.cInativo == "s",
             Tipo = (eTipoEtapaFaturamento)int.Parse(codigoCadastroTipo),
         };
-        return item;
     }
 }

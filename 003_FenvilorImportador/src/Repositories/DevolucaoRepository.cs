@@ -92,7 +92,7 @@ public static class DevolucaoRepository
                 empresa.Nome,
                 devolucoes.Count
             );
-            return devolucoes.ToList();
+            return devolucoes;
         }
         catch (Exception ex)
         {

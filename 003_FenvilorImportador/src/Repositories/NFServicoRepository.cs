@@ -37,7 +37,7 @@ namespace FenvilorImportador.Repositories
                     log.Debug("[Retorna NFs de serviço de {0}]: Página {1} de {2} baixada", empresa.Nome, pagina, totalPaginas);
                 }
 
-                log.Debug("[Retorna NFs de serviço de {0}]: {1} notas baixadas", empresa.Nome, (int)notas.Count);
+                log.Debug("[Retorna NFs de serviço de {0}]: {1} notas baixadas", empresa.Nome, notas.Count);
 
                 return notas;
             }

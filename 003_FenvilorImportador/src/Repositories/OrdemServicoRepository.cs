@@ -62,7 +62,7 @@ namespace FenvilorImportador.Repositories
                         var ordemServico = new OrdemServico
                         {
                             numeroOS = (string)os["Cabecalho"]["cNumOS"],
-                            codigoOS = ((string)os["Cabecalho"]["nCodOS"]).RemoveFirstZeros(),
+                            codigoOS = codigoOS,
                             codigoCliente = ((string)os["Cabecalho"]["nCodCli"]).Trim(),
                             codigoVendedor = (long?)os["Cabecalho"]["nCodVend"],
                             etapa = ((string)os["Cabecalho"]["cEtapa"]).Trim(),

@@ -82,7 +82,7 @@ public static class PedidoRepository
 							cancelado = (string)listaPedido["infoCadastro"]!["cancelado"]!,
 							denegado = (string)listaPedido["infoCadastro"]!["denegado"]!,
 							faturado = (string)listaPedido["infoCadastro"]!["faturado"]!,
-							codigoVendedor = (long)listaPedido["informacoes_adicionais"]!["codVend"]!,
+							codigoVendedor = codigoVendedor,
 							nomeVendedor = nomeVendedor,
 							dataInclusao = Convert.ToDateTime((string)listaPedido["infoCadastro"]!["dInc"]!, CultureInfo.GetCultureInfo("pt-BR")),
 							dataFaturamento = Convert.ToDateTime((string)listaPedido["infoCadastro"]!["dFat"]!, CultureInfo.GetCultureInfo("pt-BR")),
@@ -97,14 +97,11 @@ public static class PedidoRepository
 							var valorICMSSt = (decimal)itemPedido["imposto"]!["icms_st"]!["valor_icms_st"]!;
 
 							var codigoProduto = (string)itemPedido["produto"]!["codigo_produto"]!;
-							var produto = (Produto?)null;
+							Produto? produto = null;
 							if (codigoProduto != null)
 							{
 								entidades.Produtos.TryGetValue(codigoProduto, out produto);
 							}
-							else
-								Console.Write("");
-
 
 							pedido.itens.Add(new PedidoProduto
 							{
@@ -166,9 +163,7 @@ public static class PedidoRepository
 			paramsChamada.SetParam("pagina", pagina.ToString());
 			paramsChamada.SetParam("registros_por_pagina", 200.ToString());
 			paramsChamada.SetParam("apenas_importado_api", "N");
-			var json = await APIServices.ConsultaPadrao<JObject>("produtos/pedido/", paramsChamada);
-
-			return json;
+			return await APIServices.ConsultaPadrao<JObject>("produtos/pedido/", paramsChamada);
 		}
 		catch (Exception e)
 		{

@@ -104,8 +104,7 @@ public static class ProdutoRepository
 		paramsChamada.SetParam("apenas_importado_api", "N");
 		paramsChamada.SetParam("filtrar_apenas_omiepdv", "N");
 
-		var json = await APIServices.ConsultaPadrao<JObject>(URL_PRODUTO, paramsChamada);
-		return json;
+		return await APIServices.ConsultaPadrao<JObject>(URL_PRODUTO, paramsChamada);
 	}
 
 	private static async Task<JArray?> ConsultarProdutoCaracteristica(string codigo, string apiKey, string apiSecret)
@@ -113,9 +112,9 @@ public static class ProdutoRepository
 		var paramsChamada = new ParametroChamada("ListarCaractProduto", apiKey, apiSecret);
 		paramsChamada.SetParam("nPagina", "1");
 		paramsChamada.SetParam("nRegPorPagina", QTD_REGISTROS_PAGINA.ToString());
-		paramsChamada.SetParam("nCodProd", codigo.ToString());
+		paramsChamada.SetParam("nCodProd", codigo);
 
 		var json = await APIServices.ConsultaPadrao<JObject>(URL_PRODUTO_CARACT, paramsChamada);
-		return (JArray?)json?["listaCaracteristicas"] ?? null;
+		return (JArray?)json?["listaCaracteristicas"];
 	}
 }

@@ -78,7 +78,6 @@ public static class VendedorRepository
 		paramsChamada.SetParam("registros_por_pagina", 200.ToString());
 		paramsChamada.SetParam("apenas_importado_api", "N");
 
-		var json = await APIServices.ConsultaPadrao<JObject>("geral/vendedores/", paramsChamada);
-		return json;
+		return await APIServices.ConsultaPadrao<JObject>("geral/vendedores/", paramsChamada);
 	}
 }

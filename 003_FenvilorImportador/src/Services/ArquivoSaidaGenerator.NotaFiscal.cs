@@ -36,7 +36,7 @@ namespace FenvilorImportador.Services
                 string cidade = cliente.cidade.Left(50);
                 string natureza = tipo.GetDescricao();
                 string fornecedor = "";
-                dynamic pagamento = ExtrairCondicaoPagamento(notaFiscal, dadosDaEmpresa, pedido);
+                string pagamento = ExtrairCondicaoPagamento(notaFiscal, dadosDaEmpresa, pedido);
                 string vendedor = ""; // Vendedor da pedido
                 string status = "Faturado";
                 string cliente_nome_fantasia = cliente.nomeFantasia.Left(50);
@@ -96,8 +96,8 @@ namespace FenvilorImportador.Services
 
                             if (devolucao != null)
                             {
-                                qtdDaNota -= (decimal)devolucao.qtde;
-                                valorDaNota -= (decimal)devolucao.valorTotalItem;
+                                qtdDaNota -= devolucao.qtde;
+                                valorDaNota -= devolucao.valorTotalItem;
                             }
 
                             // Aplica o frete
